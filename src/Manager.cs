@@ -319,6 +319,9 @@ namespace Coroutines {
 		}
 
 		protected override void CleanUpManagedResources() {
+			// Queued starts are added first, so every coroutine is finalized, as if stopped.
+			ExecuteActions();
+			StopAndRemoveAllCoroutines();
 			coroutines.Clear();
 			pausedCoroutines.Clear();
 			queuedActions.Clear();

@@ -81,6 +81,10 @@ namespace Coroutines {
 		}
 
 		protected override void CleanUpManagedResources() {
+			// Queued and running coroutines are finalized, as if stopped.
+			foreach (var coroutine in coroutines.ToArray()) {
+				coroutine.Cleanup();
+			}
 			coroutines.Clear();
 			coroutines = null;
 			lock (managerNames) {

@@ -153,8 +153,9 @@ namespace Coroutines.Tests {
 		}
 
 		[Fact]
-		public void StopAllReachesRunningAndPausedOnesAndStopAndRemoveFinalizesAtOnce() {
+		public void StopAllReachesRunningAndPausedOnesAndStopAndRemoveAndDisposeFinalize() {
 			var finalized = new List<ICoroutineID>();
+			ICoroutineID running, queued;
 			using (var manager = new Manager("stop all")) {
 				manager.StartCoroutine(Forever(new int[1]), finalized.Add);
 				ICoroutineID paused = manager.StartCoroutine(Forever(new int[1]), finalized.Add);
@@ -173,7 +174,13 @@ namespace Coroutines.Tests {
 				manager.StopAndRemoveAllCoroutines();
 				Assert.Equal(3, finalized.Count);
 				Assert.Equal(0, manager.RunningCount);
+
+				running = manager.StartCoroutine(Forever(new int[1]), finalized.Add);
+				manager.Tick();
+				queued = manager.StartCoroutine(Forever(new int[1]), finalized.Add);
 			}
+			Assert.Equal(5, finalized.Count);
+			Assert.Equal(new[] { running, queued }, finalized.GetRange(3, 2));
 		}
 
 		[Fact]
