@@ -44,8 +44,7 @@ namespace Coroutines {
 
 			IYieldAction yieldAction = current.Current as IYieldAction;
 			if (yieldAction != null) {
-				bool shouldRun = yieldAction.ContinueExecute();
-				return shouldRun;
+				return yieldAction.ContinueExecute();
 			}
 
 			if (current.Current is IEnumerator) {
